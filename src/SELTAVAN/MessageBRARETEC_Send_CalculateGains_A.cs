@@ -1,0 +1,40 @@
+using System.IO;
+
+using LORDETRO;
+using System;
+
+namespace SELTAVAN
+{
+    class MessageBRARETEC_Send_CalculateGains_A : MessageBRARETEC_Send_AutoTuneService
+    {
+        private const string EVENT_SOURCE = nameof(MessageBRARETEC_Send_CalculateGains_A);
+
+        protected override string EventSourceName => EVENT_SOURCE;
+
+        Data_CalculatedGains CalculatedGains { get; set; }        
+
+        public MessageBRARETEC_Send_CalculateGains_A()
+            : base(BRARETEC_MessageType.MSG_AUTOTUNE_CALCULATEGAINS_A)
+        { }
+
+        public void InitializeThis(UInt16 messageID, Data_CalculatedGains data)
+        {
+            base.Initialize(messageID);
+            CalculatedGains = data;
+        }
+
+        public override int SerializedPayloadLength
+        {
+            get
+            {
+                return 2 + CalculatedGains.SerializedSize;
+            }
+        }
+
+        protected override void SerializePayload(BinaryWriter writerBIN)
+        {
+            writerBIN.Write((UInt16)1);
+            CalculatedGains.Serialize(writerBIN);
+        }
+    }
+}
