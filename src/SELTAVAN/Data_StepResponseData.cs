@@ -57,9 +57,8 @@ namespace SELTAVAN
                     size = ModelStepResponse[0].SerializedSize;
                 }
 
-                // This reserves 8 bytes for the count, while the Bode classes count 4 bytes per
-                // list; the right value depends on what BinaryBuffer.SerializeList writes.
-                return 8 + (size * ModelStepResponse.Count);
+                // The 4 bytes are the Int32 list count that BinaryBuffer.SerializeList writes.
+                return 4 + (size * ModelStepResponse.Count);
             }
         }
 
