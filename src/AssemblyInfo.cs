@@ -1,4 +1,5 @@
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 // General Information about an assembly is controlled through the following
@@ -16,6 +17,8 @@ using System.Runtime.InteropServices;
 // to COM components.  If you need to access a type in this assembly from 
 // COM, set the ComVisible attribute to true on that type.
 [assembly: ComVisible(false)]
+// The tests reach the internal protocol and data classes
+[assembly: InternalsVisibleTo("SELTAVAN.Tests")]
 // The following GUID is for the ID of the typelib if this project is exposed to COM
 [assembly: Guid("fb17765d-40d2-4b1d-8983-91c43ce9175b")]
 // Version information for an assembly consists of the following four values:

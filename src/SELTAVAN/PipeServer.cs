@@ -94,7 +94,7 @@ namespace SELTAVAN
                     LogManager.LogErrorAsync(EVENT_SOURCE,
                         string.Format("#{0}: PipeServer exception.\n{1}",
                                         this.ID,
-                                        ExceptionManager.CustomizeException(exc).ErrorMessage()));
+                                        ExceptionManager.CustomizeException(exc).ErrorMessage("")));
                     continue;
                 }
                 finally
@@ -186,7 +186,7 @@ namespace SELTAVAN
             using (MemoryStream stream = new MemoryStream())
             using (BinaryWriter writerBIN = new BinaryWriter(stream))
             {
-                msgA.Serialize(writerBIN);
+                msgA.Serialize(writerBIN, 0);
 
                 using (CancellationTokenSource ctsWrite = new CancellationTokenSource(TimeSpan.FromSeconds(10)))
                 {
