@@ -7,7 +7,6 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using LORDETRO;
-using SELTAVAN;
 using Xunit;
 
 namespace SELTAVAN.Tests
