@@ -5,7 +5,6 @@
 // as a 4-byte little-endian Int32 byte count followed by the message's bytes.
 using System;
 using System.IO.Pipes;
-using System.Security.AccessControl;
 using System.Threading;
 using System.Threading.Tasks;
 
