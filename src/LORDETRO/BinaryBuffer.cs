@@ -101,7 +101,7 @@ namespace LORDETRO
         public static string GetStringAMCASCII(BinaryReader readerBIN)
         {
             int len = readerBIN.ReadInt32();
-            if ((0 > len) || (len > Int16.MaxValue))
+            if ((0 > len) || (len > int.MaxValue))
             {
                 throw new Exception("(GetStringBRARETEC) String length cannot exceed " + int.MaxValue.ToString() + ". Received: " + len.ToString());
             }

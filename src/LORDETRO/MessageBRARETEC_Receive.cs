@@ -55,10 +55,10 @@ namespace LORDETRO
                 finally
                 {
                     //Message may not be fully consumed when parsing validations abort the parsing before finishing reading. 
-                    //Check if there are still pending data for the message and adjust the reader position previously advanced by the payload length in bytes to indicate machine status.
+                    //Check if there are still pending data for the message and adjust the reader position previously advanced by the header and payload length in bytes to indicate machine status.
                     //Otherwise, the following messages in the same chunk or Transmission Unit will be corrupted.
-                    if (readerBIN.BaseStream.Position < payloadLength)
-                        readerBIN.BaseStream.Position = payloadLength;
+                    if (readerBIN.BaseStream.Position < HEADER_LEN + payloadLength)
+                        readerBIN.BaseStream.Position = HEADER_LEN + payloadLength;
                 }
             }
         }
