@@ -103,10 +103,13 @@ public class NamedPipeServerStream : MessagePipeStream
     /// <summary>Buffer size asked for; 0 means the default</summary>
     public int OutBufferSize { get; private set; }
 
-    /// <summary>Waits for the next client, also after Disconnect</summary>
-    public Task WaitForConnectionAsync(CancellationToken cancellationToken)
+    /// <summary>Waits for the next client, also after Disconnect; cancelled as on Windows, which Mono's wait ignores once it waits</summary>
+    public async Task WaitForConnectionAsync(CancellationToken cancellationToken)
     {
-        return ((System.IO.Pipes.NamedPipeServerStream)pipe).WaitForConnectionAsync(cancellationToken);
+        Task connection = ((System.IO.Pipes.NamedPipeServerStream)pipe).WaitForConnectionAsync(cancellationToken);
+        await Task.WhenAny(connection, Task.Delay(Timeout.Infinite, cancellationToken));
+        cancellationToken.ThrowIfCancellationRequested();
+        await connection;
     }
 
     public void Disconnect()

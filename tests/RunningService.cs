@@ -59,8 +59,8 @@ namespace SELTAVAN.Tests
             Directory.Delete(folder, true);
         }
 
-        /// <summary>Sends one query and reads its answer, whose header's payload length must equal the bytes after the header</summary>
-        public static async Task<Answer> AskAsync(NamedPipeClientStream client, BRARETEC_MessageType type, UInt16 messageID, Action<BinaryWriter> payload)
+        /// <summary>Sends one query, announcing payloadLength bytes if given, and reads its answer, whose header's payload length must equal the bytes after the header</summary>
+        public static async Task<Answer> AskAsync(NamedPipeClientStream client, BRARETEC_MessageType type, UInt16 messageID, Action<BinaryWriter> payload, Int32? payloadLength = null)
         {
             MemoryStream payloadStream = new MemoryStream();
             payload(new BinaryWriter(payloadStream));
@@ -68,7 +68,7 @@ namespace SELTAVAN.Tests
             BinaryWriter writerBIN = new BinaryWriter(query);
             writerBIN.Write((UInt16)type);
             writerBIN.Write(messageID);
-            writerBIN.Write((Int32)payloadStream.Length);
+            writerBIN.Write(payloadLength ?? (Int32)payloadStream.Length);
             writerBIN.Write(payloadStream.ToArray());
             await client.WriteAsync(query.ToArray(), 0, (int)query.Length, CancellationToken.None);
 

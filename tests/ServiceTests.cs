@@ -23,11 +23,11 @@ namespace SELTAVAN.Tests
             this.service = service;
         }
 
-        private async Task<Answer> AskAsync(BRARETEC_MessageType type, UInt16 messageID, Action<BinaryWriter> payload)
+        private async Task<Answer> AskAsync(BRARETEC_MessageType type, UInt16 messageID, Action<BinaryWriter> payload, Int32? payloadLength = null)
         {
             using (NamedPipeClientStream client = service.Connect())
             {
-                return await RunningService.AskAsync(client, type, messageID, payload);
+                return await RunningService.AskAsync(client, type, messageID, payload, payloadLength);
             }
         }
 
@@ -131,12 +131,20 @@ namespace SELTAVAN.Tests
         }
 
         [Fact]
-        public async Task UnsupportedType_AnswersServerError()
+        public async Task UnsupportedTypeOrShortPayload_AnswersServerError()
         {
             Answer answer = await AskAsync(BRARETEC_MessageType.MSG_AUTOTUNE_TEST_A, 8, writerBIN => { });
 
             Assert.Equal(BRARETEC_MessageType.MSG_BRARETEC_SERVER_ERROR_A, answer.Type);
             Assert.Equal("Server error while processing request", BinaryBuffer.GetStringBRARETEC(answer.Payload));
+
+            // a TEST query announcing 4 bytes more than it sends
+            answer = await AskAsync(BRARETEC_MessageType.MSG_AUTOTUNE_TEST_Q, 10, writerBIN =>
+            {
+                writerBIN.Write((UInt16)SCHEMA_AUTOTUNE.SCHEMA_1);
+                BinaryBuffer.PutStringAMCASCII("Hello", writerBIN);
+            }, 15);
+            Assert.Equal(BRARETEC_MessageType.MSG_BRARETEC_SERVER_ERROR_A, answer.Type);
         }
 
         [Fact]
@@ -164,19 +172,24 @@ namespace SELTAVAN.Tests
     public class ServiceStopTests
     {
         [Fact]
-        public async Task KillTerm_StopsTheServiceAndLogsServiceStoppedLast()
+        public async Task KillTerm_WaitsForTheConnectedClientAndLogsServiceStoppedLast()
         {
             using (RunningService service = new RunningService())
             {
-                using (NamedPipeClientStream client = service.Connect())
-                {
-                    await RunningService.AskAsync(client, BRARETEC_MessageType.MSG_AUTOTUNE_ISINITIALIZED_Q, 1, writerBIN => { });
-                }
+                NamedPipeClientStream client = service.Connect();
+                await RunningService.AskAsync(client, BRARETEC_MessageType.MSG_AUTOTUNE_ISINITIALIZED_Q, 1, writerBIN => { });
 
-                Assert.True(service.Stop());
+                Task<bool> stop = Task.Run(() => service.Stop());
+                for (int n = 0; n < 200 && !service.EventLog().Any(entry => entry.Contains("Service stopping...")); n++) { await Task.Delay(100); }
+                client.Dispose();
+
+                Assert.True(await stop);
                 List<string> entries = service.EventLog();
                 Assert.Contains(entries, entry => entry.Contains("Service started"));
                 Assert.Contains("Service stopped", entries.Last());
+                // the pipe server is reported stopped only once its loop has ended with the client
+                int disconnected = entries.FindIndex(entry => entry.Contains("#1: Client disconnected."));
+                Assert.InRange(disconnected, 0, entries.FindIndex(entry => entry.Contains("#1: Stopped.")) - 1);
             }
         }
     }

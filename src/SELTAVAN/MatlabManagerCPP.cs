@@ -86,9 +86,8 @@ namespace SELTAVAN
         private static IntPtr GetPtrFromDoubleArray(double[] arrDouble)
         {
             IntPtr pArray = mxCreateDoubleMatrix(arrDouble.Length, 1, (int)mxComplexity.mxREAL);
-            IntPtr pData = Marshal.AllocHGlobal(arrDouble.Length * Marshal.SizeOf<double>());
+            IntPtr pData = mxGetDoubles(pArray);
             Marshal.Copy(arrDouble, 0, pData, arrDouble.Length);  // from managed array to unmanaged memory: pData
-            mxSetPr(pArray, pData);
             return pArray;
         }
 

@@ -27,8 +27,7 @@ namespace SELTAVAN
 
         public Task StartAsync()
         {
-            taskPipeServer = new Task(ActionThis, ctsPipeServer.Token);
-            taskPipeServer.Start();
+            taskPipeServer = Task.Run(ActionThis, ctsPipeServer.Token);
             LogManager.LogInformationAsync(EVENT_SOURCE, "Pipe Server started.", false);
             return Task.FromResult(0);
         }
@@ -47,7 +46,7 @@ namespace SELTAVAN
             return Task.FromResult(0);
         }
 
-        private async void ActionThis()
+        private async Task ActionThis()
         {
             MessageBRARETEC_Receive msgQ = null;
             MessageBRARETEC_Send msgA = null;
@@ -168,7 +167,7 @@ namespace SELTAVAN
                             streamPipeServer.Disconnect();
                             return null; 
                         }
-                        writerBIN.Write(bufferRead);
+                        writerBIN.Write(bufferRead, 0, bytesRead);
                     } while (!streamPipeServer.IsMessageComplete);
                 }
 
