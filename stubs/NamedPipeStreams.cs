@@ -107,7 +107,12 @@ public class NamedPipeServerStream : MessagePipeStream
     public async Task WaitForConnectionAsync(CancellationToken cancellationToken)
     {
         Task connection = ((System.IO.Pipes.NamedPipeServerStream)pipe).WaitForConnectionAsync(cancellationToken);
-        await Task.WhenAny(connection, Task.Delay(Timeout.Infinite, cancellationToken));
+        TaskCompletionSource<bool> cancelled = new TaskCompletionSource<bool>();
+        // the registration ends with the wait, so no callback stays on the token for each connection
+        using (cancellationToken.Register(() => cancelled.TrySetResult(true)))
+        {
+            await Task.WhenAny(connection, cancelled.Task);
+        }
         cancellationToken.ThrowIfCancellationRequested();
         await connection;
     }
