@@ -25,7 +25,7 @@ namespace SELTAVAN.Tests
         [Fact]
         public void Factory_LeavesTheReaderAfterThePayloadThatParsingLeftUnread()
         {
-            // TEST_Q: schema 2, string "Hi" 4 + 2, then 3 bytes the query does not read
+            // TEST_Q of 11 payload bytes: schema 2, string "Hi" 4 + 2, then 3 bytes the query does not read
             BinaryReader readerBIN = new BinaryReader(new MemoryStream(new byte[] { 0x0A, 0x10, 1, 0, 11, 0, 0, 0, 1, 0, 2, 0, 0, 0, (byte)'H', (byte)'i', 7, 7, 7, 0xFF }));
 
             MessageBRARETEC_Receive_AutoTuneService.Factory(readerBIN);

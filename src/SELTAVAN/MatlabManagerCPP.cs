@@ -22,9 +22,6 @@ namespace SELTAVAN
         [DllImport(MatlabRuntimePath, EntryPoint = "mxCreateDoubleMatrix_800_proxy")]
         static extern IntPtr mxCreateDoubleMatrix(int numRows, int numCols, int complexity);
 
-        [DllImport(MatlabRuntimePath, EntryPoint = "mxSetPr_800_proxy")]
-        static extern void mxSetPr([In] IntPtr target, [In] IntPtr source);
-
         [DllImport(MatlabRuntimePath, EntryPoint = "mxGetN_800_proxy")]
         static extern UInt32 mxGetN([In] IntPtr arr);
 
