@@ -78,7 +78,7 @@ namespace SELTAVAN
         /// <param name="payloadLength"></param>
         private static void ParseHeader(System.IO.BinaryReader readerBIN, out BRARETEC_MessageType messageTypeID, out UInt16 messageID, out UInt32 payloadLength)
         {
-            if (readerBIN.BaseStream.Length < 8)
+            if (readerBIN.BaseStream.Length < HEADER_LEN)
             {
                 throw new Exception($"Message corrupted: Received {readerBIN.BaseStream.Length} bytes");
             }

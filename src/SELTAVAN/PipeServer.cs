@@ -197,7 +197,7 @@ namespace SELTAVAN
                     try
                     {
                         // braretec_header + payloadLength
-                        await streamPipeServer.WriteAsync(stream.GetBuffer(), 0, 8 + msgA.SerializedPayloadLength, ctsWrite.Token);                        
+                        await streamPipeServer.WriteAsync(stream.GetBuffer(), 0, MessageBRARETEC.HEADER_LEN + msgA.SerializedPayloadLength, ctsWrite.Token);                        
                         await streamPipeServer.FlushAsync(ctsWrite.Token);
                         LogManager.LogInformationAsync(EVENT_SOURCE, string.Format("#{0}: SENT {1}", this.ID, msgA.ToString()), false);
                     }
