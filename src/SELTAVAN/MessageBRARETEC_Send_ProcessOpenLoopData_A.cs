@@ -33,7 +33,7 @@ namespace SELTAVAN
 
         protected override void SerializePayload(BinaryWriter writerBIN)
         {
-            writerBIN.Write((UInt16)1);
+            writerBIN.Write((UInt16)SCHEMA_AUTOTUNE.SCHEMA_LATEST);
             ProcessOpenLoopData_Output.Serialize(writerBIN);
         }
     }

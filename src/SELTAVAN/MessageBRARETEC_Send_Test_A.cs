@@ -34,7 +34,7 @@ namespace SELTAVAN
 
         protected override void SerializePayload(BinaryWriter writerBIN)
         {
-            writerBIN.Write((UInt16)1);
+            writerBIN.Write((UInt16)SCHEMA_AUTOTUNE.SCHEMA_LATEST);
             BinaryBuffer.PutStringAMCASCII(message, writerBIN);
         }
     }
