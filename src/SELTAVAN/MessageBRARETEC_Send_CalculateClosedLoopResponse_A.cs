@@ -7,7 +7,7 @@ namespace SELTAVAN
 {
     class MessageBRARETEC_Send_CalculateClosedLoopResponse_A : MessageBRARETEC_Send_AutoTuneService
     {
-        private const string EVENT_SOURCE = nameof(MessageBRARETEC_Send_CalculateGains_A);
+        private const string EVENT_SOURCE = nameof(MessageBRARETEC_Send_CalculateClosedLoopResponse_A);
 
         protected override string EventSourceName => EVENT_SOURCE;
 
