@@ -135,7 +135,7 @@ namespace SELTAVAN
             int dictionaryEntries = readerBIN.ReadInt32();
             // This test can never be true for an Int32, so it rejects nothing, including negative
             // counts, which simply yield an empty dictionary.
-            if (dictionaryEntries > 0x7fffffff) throw new Exception("(Deserialize) Dictionary length cannot exceed " + 0x7fffffff + ".");
+            if (dictionaryEntries > int.MaxValue) throw new Exception("(Deserialize) Dictionary length cannot exceed " + int.MaxValue + ".");
             this.OpenLoopData = new Dictionary<double, List<OpenLoopDataPoint>>();
             for (int entry = 0; entry < dictionaryEntries; entry++)
             {
