@@ -114,8 +114,7 @@ namespace SELTAVAN
         public void Serialize(BinaryWriter writerBIN)
         {
             writerBIN.Write(Order);
-            int entryCount = OpenLoopData.Count;
-            writerBIN.Write(entryCount);
+            writerBIN.Write(OpenLoopData.Count);
             foreach (KeyValuePair<double, List<OpenLoopDataPoint>> pair in OpenLoopData)
             {
                 writerBIN.Write(pair.Key);

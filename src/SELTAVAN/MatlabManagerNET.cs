@@ -226,8 +226,7 @@ namespace SELTAVAN
             var openLoopStepResponse = new Data_StepResponseData(resultStepResponse[0], resultStepResponse[1]);
             var calculatedGains = new Data_CalculatedGains((double)(MWNumericArray)gains[0], (double)(MWNumericArray)gains[1], 0);
 
-            var output = new Data_ProcessOpenLoopData_Output(openLoopResponse, closedLoopResponse, openLoopStepResponse, transferFunction, calculatedGains);
-            return output;
+            return new Data_ProcessOpenLoopData_Output(openLoopResponse, closedLoopResponse, openLoopStepResponse, transferFunction, calculatedGains);
         }
 
         #endregion Wrappers
